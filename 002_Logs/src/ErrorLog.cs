@@ -1,0 +1,22 @@
+using System;
+using System.IO;
+
+namespace Logs
+{
+    public static class ErrorLog
+    {
+        public static void WriteLine(
+            Exception ex, string function)
+        {
+            // Tabs split each row into three fields: time, message with data, and function.
+            var row = DateTime.Now.ToString() + "\t" + ex.Message + " - " + ex.Data.ToString() + "\t" + function;
+
+            if (!Directory.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs", AppDomain.CurrentDomain.FriendlyName)))
+                Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs", AppDomain.CurrentDomain.FriendlyName));
+
+            // Append mode keeps earlier errors, and the file is opened and closed on every call.
+            using (StreamWriter writer = new StreamWriter(AppDomain.CurrentDomain.BaseDirectory + "Logs\\" + AppDomain.CurrentDomain.FriendlyName + "\\ErrorLog.log", true))
+                writer.WriteLine(row);
+        }
+    }
+}
