@@ -41,11 +41,13 @@ namespace SyveVia
                 }
 
                 /// read settings from main config
-                self.tempFolder = confighandling.readConfig(AppName, "applicationSettings", AppName + ".MainSettings", "tempFolder");
-                self.imageFolder = confighandling.readConfig(AppName, "applicationSettings", AppName + ".MainSettings", "imagesFolder");
+                // The folders as full paths: Mono maps the backslashes that the paths below are
+                // built with only in full paths (MONO_IOMAP).
+                self.tempFolder = Path.GetFullPath(confighandling.readConfig(AppName, "applicationSettings", AppName + ".MainSettings", "tempFolder"));
+                self.imageFolder = Path.GetFullPath(confighandling.readConfig(AppName, "applicationSettings", AppName + ".MainSettings", "imagesFolder"));
                 self.dateTimeFormat = confighandling.readConfig(AppName, "applicationSettings", AppName+ ".MainSettings", "dateTimeFormat");
 
-                if (File.Exists(Directory.GetParent(Assembly.GetExecutingAssembly().Location).ToString() + @"\Database" + @"\LocalDB.mdb"))
+                if (File.Exists(Directory.GetParent(Assembly.GetExecutingAssembly().Location).ToString() + @"\Database" + @"\localDB.mdb"))
                 {
                     self.connectionString = ("Provider=Microsoft.Jet.OLEDB.4.0; data source=" + Directory.GetParent(Assembly.GetExecutingAssembly().Location) + @"\Database" + @"\localDB.mdb");
                 }
@@ -586,8 +588,9 @@ namespace SyveVia
 
         private static bool IsInsideFolder(string baseFolder, string path)
         {
-            string basePath = Path.GetFullPath(baseFolder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
-            string fullPath = Path.GetFullPath(path);
+            // Backslashes count as separators on every platform, since the paths are built with them.
+            string basePath = Path.GetFullPath(baseFolder.Replace('\\', Path.DirectorySeparatorChar)).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            string fullPath = Path.GetFullPath(path.Replace('\\', Path.DirectorySeparatorChar));
             return fullPath.StartsWith(basePath, StringComparison.OrdinalIgnoreCase) && fullPath.Length > basePath.Length;
         }
 

@@ -157,10 +157,10 @@ namespace TorbeLia
 
         public static bool checkTempFolder()
         {
+            // Each call gets its own 5000 polls of 200 ms (about 1000 s).
+            i = 0;
             while (true)
             {
-                // The counter is static and never reset here, so the 5000 polls of 200 ms (about
-                // 1000 s) are shared across calls; once spent, later calls return false at once.
                 while (i < 5000)
                 {
                     // The folder path is read from the config on every poll; true as soon as it

@@ -78,25 +78,17 @@ namespace TorbeLia
             // retries on the next pass.
             for (int i = 0; i < 5; i++)//we try to close them 5 times...
             {
-                if (SyveVia != null)
+                // A loader that has already exited is passed over, so the receiver is still checked.
+                if (SyveVia != null && !SyveVia.HasExited)
                 {
-                    // Once the loader has exited, the loop ends here, before the receiver is
-                    // checked on that pass.
-                    if (SyveVia.HasExited)
+                    try
                     {
-                        break;
+                        SyveVia.Kill();
                     }
-                    else
+                    catch
                     {
-                        try
-                        {
-                            SyveVia.Kill();
-                        }
-                        catch
-                        {
-                            Thread.Sleep(200);
-                            continue;
-                        }
+                        Thread.Sleep(200);
+                        continue;
                     }
                 }
                 if (DALTATOReceiver != null)
