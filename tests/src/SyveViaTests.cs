@@ -103,6 +103,21 @@ namespace Tests
         }
 
         [Fact]
+        public void LeavesAFileThatIsStillBeingWrittenForALaterPoll()
+        {
+            string path = WriteDicom(program.tempFolder, "a.dcm", "1.2.3", "1.2.3.1", "1.2.3.1.1");
+            byte[] whole = File.ReadAllBytes(path), part = whole;
+            Array.Resize(ref part, whole.Length - 3);
+            File.WriteAllBytes(path, part);
+
+            program.checkFile(path);
+            Assert.Equal("0 0 0", Rows());
+            File.WriteAllBytes(path, whole);
+            program.checkFile(path);
+            Assert.Equal("1 1 1", Rows());
+        }
+
+        [Fact]
         public void ImageThatCannotBeSavedGoesToBadObjectsAndItsRowsAreRemoved()
         {
             // A StudyInstanceUID that would put the image outside the images folder.

@@ -140,11 +140,82 @@ namespace Dicom
 
         public static DicomFile Open(string fileName)
         {
+            CheckComplete(File.ReadAllBytes(fileName));
             var dcm = new DicomFile();
             dcm.reader.SetFileName(fileName);
             if (!dcm.reader.Read())
                 throw new InvalidDataException("Not a readable DICOM file: " + fileName);
             return dcm;
+        }
+
+        // Value representations whose length takes 4 bytes after 2 reserved ones (explicit VR).
+        private const string LongLengthVRs = "OB OD OF OL OV OW SQ SV UC UN UR UT UV";
+
+        /// <summary>
+        /// GDCM, as Debian builds it, ends the whole process on a file that stops inside an element
+        /// (one still being written, say) instead of failing. So the elements are walked first, and
+        /// a file that ends before its last element or delimiter throws, as a file that cannot be read.
+        /// </summary>
+        private static void CheckComplete(byte[] data)
+        {
+            long position = data.Length >= 132 && Encoding.ASCII.GetString(data, 128, 4) == "DICM" ? 132 : 0;
+            string syntax = "";
+            uint tag, length;
+            long value;
+            // The file meta information (group 0002) is explicit VR; its transfer syntax tells the rest.
+            for (; position < data.Length; position = value + length)
+            {
+                Header(data, position, false, out tag, out value, out length);
+                if (tag >> 16 != 2)
+                    break;
+                if (tag == 0x00020010 && value + length <= data.Length)
+                    syntax = Encoding.ASCII.GetString(data, (int)value, (int)length).TrimEnd('\0', ' ');
+            }
+            if (position >= data.Length)
+                throw new InvalidDataException("The DICOM file has no data set.");
+            // Big endian and deflated data sets are left to GDCM.
+            if (syntax != "1.2.840.10008.1.2.2" && syntax != "1.2.840.10008.1.2.1.99")
+                Walk(data, position, syntax == "1.2.840.10008.1.2", false);
+        }
+
+        /// <summary>
+        /// Walks the elements from position to the end of the data or, where delimited, past the
+        /// delimiter that ends an item or sequence of undefined length.
+        /// </summary>
+        private static long Walk(byte[] data, long position, bool implicitVR, bool delimited)
+        {
+            uint tag, length;
+            long value;
+            while (position < data.Length)
+            {
+                Header(data, position, implicitVR, out tag, out value, out length);
+                if (tag == 0xFFFEE00D || tag == 0xFFFEE0DD)
+                    return value;
+                position = length == uint.MaxValue ? Walk(data, value, implicitVR, true) : value + length;
+            }
+            if (position > data.Length || delimited)
+                throw new InvalidDataException("The DICOM file ends before its last element.");
+            return position;
+        }
+
+        /// <summary>An element's tag, where its value starts and its length (uint.MaxValue: undefined).</summary>
+        private static void Header(byte[] data, long position, bool implicitVR, out uint tag, out long value, out uint length)
+        {
+            if (position + 8 > data.Length)
+                throw new InvalidDataException("The DICOM file ends inside an element.");
+            tag = (uint)BitConverter.ToUInt16(data, (int)position) << 16 | BitConverter.ToUInt16(data, (int)position + 2);
+            value = position + 8;
+            if (implicitVR || tag >> 16 == 0xFFFE)
+                length = BitConverter.ToUInt32(data, (int)position + 4);
+            else if (!LongLengthVRs.Contains(Encoding.ASCII.GetString(data, (int)position + 4, 2)))
+                length = BitConverter.ToUInt16(data, (int)position + 6);
+            else if (position + 12 > data.Length)
+                throw new InvalidDataException("The DICOM file ends inside an element.");
+            else
+            {
+                length = BitConverter.ToUInt32(data, (int)position + 8);
+                value = position + 12;
+            }
         }
 
         public void Save(string fileName)
