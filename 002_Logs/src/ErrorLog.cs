@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 
 namespace Logs
 {
@@ -9,7 +10,7 @@ namespace Logs
             Exception ex, string function)
         {
             // Tabs split each row into three fields: time, message with data, and function.
-            var row = DateTime.Now.ToString() + "\t" + ex.Message + " - " + ex.Data.ToString() + "\t" + function;
+            var row = DateTime.Now.ToString() + "\t" + ex.Message + " - " + string.Join(", ", ex.Data.Keys.Cast<object>().Select(key => key + "=" + ex.Data[key])) + "\t" + function;
 
             if (!Directory.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs", AppDomain.CurrentDomain.FriendlyName)))
                 Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs", AppDomain.CurrentDomain.FriendlyName));

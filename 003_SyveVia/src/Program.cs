@@ -154,6 +154,9 @@ namespace SyveVia
             catch (Exception e)
             {
                 ErrorLog.WriteLine(e, "getImageEntries");
+                DebugLog.WriteLine(fileinfo.Name + " not correctly read, Copy to Bad Objects", "readDCMImg", isDebug);
+                DeleteImage(fileinfo, true);
+                return;
             } 
             int writeInfoStatus = WriteDBInfo(ImageInfo);
             switch(writeInfoStatus)
@@ -164,7 +167,11 @@ namespace SyveVia
                     if (!SaveDcmImg(ImageInfo, fileinfo))
                     {
                         DebugLog.WriteLine(fileinfo.Name + " not correctly saved, Copy to Bad Objects", "readDCMImg", isDebug);
-                        deleteFromDB(ImageInfo);
+                        // With overwrite on, the record may be that of an image stored before; it stays while its file does.
+                        if (!File.Exists(ImageInfo.StudyUIDPath + @"\" + ImageInfo.ImageUID + fileinfo.Extension))
+                        {
+                            deleteFromDB(ImageInfo);
+                        }
                         for (int i = 0; i < 10; i++)
                         {
                             if (DeleteImage(fileinfo, true))
@@ -264,14 +271,15 @@ namespace SyveVia
             try
             {
                 DicomFile dcmImg = new DicomFile();
-                while (true) 
+                // A file that stays locked is left for a later poll after ten tries.
+                for (int i = 0; ; i++)
                 {
                     try
                     {
                         dcmImg = DicomFile.Open(fileinfo.FullName);
                         break;
                     }
-                    catch (IOException) 
+                    catch (IOException) when (i < 9)
                     {
                         Thread.Sleep(500); 
                     }
@@ -414,6 +422,7 @@ namespace SyveVia
             try
             {
                 connection = new OleDbConnection(connectionString);
+                connection.Open();
             }
             catch (Exception e)
             {
@@ -422,7 +431,6 @@ namespace SyveVia
             }
             try
             {
-                connection.Open();
                 string dbPatID = null;
                 string dbStudyID;
                 OleDbCommand cmd1 = new OleDbCommand("SELECT PATID FROM tblPatienten WHERE PATID1 = ?", connection);

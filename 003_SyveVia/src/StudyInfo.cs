@@ -73,7 +73,8 @@ namespace SyveVia
             {
                 try
                 {
-                    DateTime parsedTime = DateTime.ParseExact(value, "HHmmss", System.Globalization.CultureInfo.InvariantCulture);
+                    // The forms that a DICOM time takes, with or without fractional seconds.
+                    DateTime parsedTime = DateTime.ParseExact(value, new[] { "HHmmss", "HHmmss.FFFFFF", "HHmm", "HH" }, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None);
                     studyTime = parsedTime.ToString("HH:mm:ss");
                 }
                 catch

@@ -123,7 +123,8 @@ namespace TorbeLia
             }
             DebugLog.WriteLine("new PatientName: " + dcm.Dataset.Get<string>(DicomTag.PatientName), "btnRename_Click", Options.IsDebug);
 
-            DebugLog.WriteLine("old PatientDOB: " + dcm.Dataset.Get<DateTime>(DicomTag.PatientBirthDate).ToShortDateString(), "btnRename_Click", Options.IsDebug);
+            // The old birth date is logged as it stands, since it need not be a valid date.
+            DebugLog.WriteLine("old PatientDOB: " + dcm.Dataset.Get<string>(DicomTag.PatientBirthDate), "btnRename_Click", Options.IsDebug);
             // The birth date text is parsed with the current culture; a text that does not parse
             // throws and leaves the file with new UIDs, ID and name already set.
             dcm.Dataset.Add(DicomTag.PatientBirthDate, Convert.ToDateTime(main.txtBday.Text));

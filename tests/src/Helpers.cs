@@ -43,6 +43,14 @@ namespace Tests
             return path;
         }
 
+        public static string Change(string path, DicomTag tag, string value)
+        {
+            DicomFile dcm = DicomFile.Open(path);
+            dcm.Dataset.Add(tag, value);
+            dcm.Save(path);
+            return path;
+        }
+
         public static string Query(string database, string sql)
         {
             using (var connection = new SqliteConnection("Data Source=" + database))

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using Dicom;
 using Xunit;
 using static Tests.Helpers;
@@ -118,13 +119,28 @@ namespace Tests
         }
 
         [Fact]
-        public void ImageThatCannotBeSavedGoesToBadObjectsAndItsRowsAreRemoved()
+        public void ImageThatCannotBeReadOrSavedGoesToBadObjectsButWaitsForTheDatabase()
         {
             // A StudyInstanceUID that would put the image outside the images folder.
             program.checkFile(WriteDicom(program.tempFolder, "bad.dcm", "..", "1.2.3.1", "1.2.3.1.1"));
 
             Assert.Equal("0 0 0", Rows());
             Assert.True(File.Exists(Path.Combine(program.tempFolder, "BadObjects", "bad.dcm")));
+
+            // Images whose tags cannot all be read, here a study date that is no DICOM date, in a registered study.
+            program.checkFile(WriteDicom(program.tempFolder, "good.dcm", "1.2.3", "1.2.3.1", "1.2.3.1.1"));
+            foreach (string name in new[] { "date1.dcm", "date2.dcm" })
+            {
+                program.checkFile(Change(WriteDicom(program.tempFolder, name, "1.2.3", "1.2.3.1", "1.2.3.1." + name[4]), DicomTag.StudyDate, "2024.01.05"));
+                Assert.True(File.Exists(Path.Combine(program.tempFolder, "BadObjects", name)));
+            }
+            Assert.Equal("1 1 1", Rows());
+
+            // Without a database connection an image waits in the temp folder for a later poll.
+            program.connectionString = program.connectionString.Replace("localDB.mdb", "missing.mdb");
+            string waiting = WriteDicom(program.tempFolder, "waiting.dcm", "1.2.4", "1.2.4.1", "1.2.4.1.1");
+            program.checkFile(waiting);
+            Assert.True(File.Exists(waiting));
         }
 
         [Fact]
@@ -136,8 +152,17 @@ namespace Tests
             File.WriteAllBytes(bitmap, new byte[] { 0x42, 0x4D });
             program.checkFile(bitmap);
             program.checkFile(WriteDicom(program.tempFolder, "unknown.pr", "9.9.9", "9.9.9.1", "9.9.9.1.1"));
+            // A presentation state that stays locked is left for a later poll.
+            string locked = WriteDicom(program.tempFolder, "locked.pr", "1.2.3", "1.2.3.9", "1.2.3.9.2");
+            using (new FileStream(locked, FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                var poll = new Thread(() => program.checkFile(locked));
+                poll.Start();
+                Assert.True(poll.Join(20000));
+            }
+            program.checkFile(locked);
 
-            Assert.True(File.Exists(Stored("1.2.3", "state.pr")));
+            Assert.True(File.Exists(Stored("1.2.3", "state.pr")) && File.Exists(Stored("1.2.3", "locked.pr")));
             Assert.True(File.Exists(Stored("1.2.3", "1.2.3.1.1.bmp")));
             Assert.Equal(new[] { Path.Combine(program.tempFolder, "unknown.pr") }, Directory.GetFiles(program.tempFolder));
         }

@@ -120,6 +120,12 @@ namespace Tests
                     Assert.Equal(middleName == "" ? "Roe^Jane" : "Roe^Jane^Ann", dcm.Dataset.Get<string>(DicomTag.PatientName));
                 }
             }
+            // An old birth date that is no DICOM date is replaced too.
+            using (frmMain form = FormWith(""))
+            {
+                DicomFile dcm = ImageHandling.RenameImage(DicomFile.Open(Change(WriteDicom(".", "b.dcm", "8.1", "8.1.1", "8.1.1.2"), DicomTag.PatientBirthDate, "1950.01.02")), form);
+                Assert.Equal(new DateTime(1980, 2, 1), dcm.Dataset.Get<DateTime>(DicomTag.PatientBirthDate));
+            }
         }
 
         [Fact]
