@@ -129,10 +129,10 @@ namespace Tests
 
             // Images whose tags cannot all be read, here a study date that is no DICOM date, in a registered study.
             program.checkFile(WriteDicom(program.tempFolder, "good.dcm", "1.2.3", "1.2.3.1", "1.2.3.1.1"));
-            foreach (string name in new[] { "date1.dcm", "date2.dcm" })
+            foreach (string sopUID in new[] { "1.2.3.1.2", "1.2.3.1.3" })
             {
-                program.checkFile(Change(WriteDicom(program.tempFolder, name, "1.2.3", "1.2.3.1", "1.2.3.1." + name[4]), DicomTag.StudyDate, "2024.01.05"));
-                Assert.True(File.Exists(Path.Combine(program.tempFolder, "BadObjects", name)));
+                program.checkFile(Change(WriteDicom(program.tempFolder, sopUID + ".dcm", "1.2.3", "1.2.3.1", sopUID), DicomTag.StudyDate, "2024.01.05"));
+                Assert.True(File.Exists(Path.Combine(program.tempFolder, "BadObjects", sopUID + ".dcm")));
             }
             Assert.Equal("1 1 1", Rows());
 
