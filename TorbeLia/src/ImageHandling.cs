@@ -20,7 +20,7 @@ namespace TorbeLia
         private static string newStudyUID = "";
         private static string oldSeriesUID = "";
         private static string newSeriesUID = "";
-        public static int i = 0;
+        public static int pollCount = 0;
         public static List<Study> studyList = new List<Study>();
 
         /// <summary>
@@ -143,11 +143,11 @@ namespace TorbeLia
                     con.ConnectionString = "Data Source=" + Options.RemoteIP.ToString() + "\\VARIOSQLEXPRESS;Initial Catalog=SSTDB2;User id=<DB_USER>;Password=<DB_PASSWORD>;";
                     con.Open();
                     // A status of -1 marks the study as hidden instead of deleting its row.
-                    SqlCommand myCommandInsert = new SqlCommand("Update tblStudies SET FkeyStatusID = -1 WHERE StudyUID = @studyUID", con);
+                    SqlCommand myCommandUpdate = new SqlCommand("Update tblStudies SET FkeyStatusID = -1 WHERE StudyUID = @studyUID", con);
                     // A null UID becomes an empty string, since a null parameter value is not
                     // sent.
-                    myCommandInsert.Parameters.AddWithValue("@studyUID", (object)studyUID ?? string.Empty);
-                    myCommandInsert.ExecuteNonQuery();
+                    myCommandUpdate.Parameters.AddWithValue("@studyUID", (object)studyUID ?? string.Empty);
+                    myCommandUpdate.ExecuteNonQuery();
                 }
             }
             catch (Exception ex)
@@ -159,17 +159,17 @@ namespace TorbeLia
         public static bool checkTempFolder()
         {
             // Each call gets its own 5000 polls of 200 ms (about 1000 s).
-            i = 0;
+            pollCount = 0;
             while (true)
             {
-                while (i < 5000)
+                while (pollCount < 5000)
                 {
                     // The folder path is read from the config on every poll; true as soon as it
                     // holds no files.
                     if (Directory.GetFiles(confighandler.confighandling.readConfig("TorbeLia", "applicationSettings", "TorbeLia.MainSettings", "tempFolder")).Count() < 1)
                         return true;
                     Thread.Sleep(200);
-                    i++;
+                    pollCount++;
                 } return false;
             }
         }

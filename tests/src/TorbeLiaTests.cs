@@ -143,7 +143,7 @@ namespace Tests
         [Fact]
         public void EachWaitForTheTempFolderGetsItsOwnPolls()
         {
-            ImageHandling.i = 5000;
+            ImageHandling.pollCount = 5000;
             Assert.True(ImageHandling.checkTempFolder());
         }
 
