@@ -130,7 +130,7 @@ namespace SyveVia
         public void readDCMImg(FileInfo fileinfo)
         {
             DebugLog.WriteLine("Start reading File: " + fileinfo.Name,"readDCMImg", isDebug);
-            DicomFile dcmImg = new DicomFile();
+            DicomFile dcmImg;
             try
             {
                 dcmImg = DicomFile.Open(fileinfo.FullName);
@@ -270,7 +270,7 @@ namespace SyveVia
             }
             try
             {
-                DicomFile dcmImg = new DicomFile();
+                DicomFile dcmImg;
                 // A file that stays locked is left for a later poll after ten tries.
                 for (int i = 0; ; i++)
                 {

@@ -140,13 +140,13 @@ namespace TorbeLia
             {
                 using (SqlConnection con = new SqlConnection())
                 {
-                    con.ConnectionString = "Data Source=" + Options.RemoteIP.ToString() + "\\VARIOSQLEXPRESS;Initial Catalog=SSTDB2;User id=<DB_USER>;Password=<DB_PASSWORD>;";
+                    con.ConnectionString = "Data Source=" + Options.RemoteIP + "\\VARIOSQLEXPRESS;Initial Catalog=SSTDB2;User id=<DB_USER>;Password=<DB_PASSWORD>;";
                     con.Open();
                     // A status of -1 marks the study as hidden instead of deleting its row.
                     SqlCommand myCommandUpdate = new SqlCommand("Update tblStudies SET FkeyStatusID = -1 WHERE StudyUID = @studyUID", con);
                     // A null UID becomes an empty string, since a null parameter value is not
                     // sent.
-                    myCommandUpdate.Parameters.AddWithValue("@studyUID", (object)studyUID ?? string.Empty);
+                    myCommandUpdate.Parameters.AddWithValue("@studyUID", studyUID ?? string.Empty);
                     myCommandUpdate.ExecuteNonQuery();
                 }
             }

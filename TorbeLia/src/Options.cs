@@ -47,7 +47,7 @@ namespace TorbeLia
                 // name counts as already running.
                 if (Process.GetProcessesByName("SyveVia").Length < 1)
                 {
-                    SyveVia = Process.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory.ToString(), "SyveVia.exe"),
+                    SyveVia = Process.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SyveVia.exe"),
                         "TorbeLia");
                 }
                 if (Properties.Settings.Default.isDebug)
@@ -56,7 +56,7 @@ namespace TorbeLia
                 }
                 if (Process.GetProcessesByName("DALTATOReceiver").Length < 1)
                 {
-                    DALTATOReceiver = Process.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory.ToString(), "DALTATOReceiver.exe"),
+                    DALTATOReceiver = Process.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DALTATOReceiver.exe"),
                         "TorbeLia");
                 }
                 if (Properties.Settings.Default.isDebug)
@@ -123,7 +123,7 @@ namespace TorbeLia
         {
             // The Jet 4.0 OLE DB provider only loads in a 32-bit process. The database is expected
             // in the Database folder under the program folder.
-            ConnectionString = @"Provider = Microsoft.Jet.OLEDB.4.0; data source = " + AppDomain.CurrentDomain.BaseDirectory.ToString() +
+            ConnectionString = @"Provider = Microsoft.Jet.OLEDB.4.0; data source = " + AppDomain.CurrentDomain.BaseDirectory +
                 @"\Database\localDB.mdb";
 
             RemoteAET = Properties.Settings.Default["RemoteAET"].ToString();
